@@ -117,11 +117,11 @@ namespace ObdaRel
                 // The first argument is passed as 0. Only the status code and cstatus are used;
                 // the percentage and other out values are ignored.
                 uint bitlockerConversionStatus = bitLockerVolume.GetConversionStatus(0, out uint cstatus, out uint epercentage, out uint ebytes, out uint eflags, out uint shextra);
-                if (bitlockerConversionStatus == (uint)BitlockerReturnValues.Success)
+                if (bitlockerConversionStatus == (uint)BitLockerProtectionStatus.S_OK)
                 {
                     // Any conversion state other than these two, including paused states, is
                     // treated as no activity.
-                    if (cstatus == (uint)BitLockerConversionOperation.FullEncryptionInProgress || cstatus == (uint)BitLockerConversionOperation.FullDecryptionInProgress)
+                    if (cstatus == (uint)BitLockerConversionStatus.EncryptionInProgress || cstatus == (uint)BitLockerConversionStatus.DecryptionInProgress)
                     {
                         string logMessage = string.Empty;
                         if (!string.IsNullOrEmpty(bitLockerVolume.DriveLetter))
@@ -149,7 +149,7 @@ namespace ObdaRel
                         FileLogger.WriteToFile(logMessage);
                     }
                 }
-                else if (bitlockerConversionStatus == (uint)BitlockerReturnValues.Locked)
+                else if (bitlockerConversionStatus == (uint)BitLockerProtectionStatus.FVE_E_LOCKED_VOLUME)
                 {
                     string logMessage = string.Empty;
                     if (!string.IsNullOrEmpty(bitLockerVolume.DriveLetter))
@@ -198,7 +198,7 @@ namespace ObdaRel
                     // The reboot count tells the platform to re-enable protectors on its own after
                     // that many restarts, so no later call is needed to restore protection.
                     uint bitLckrKeyProtectorStatus = bitLockerVolume.DisableKeyProtectors((uint)BitLockerRebootCount.RebootOneTime);
-                    if (bitLckrKeyProtectorStatus == (uint)BitlockerReturnValues.Success)
+                    if (bitLckrKeyProtectorStatus == (uint)BitLockerProtectionStatus.S_OK)
                     {
                         string logMessage = string.Empty;
                         if (!string.IsNullOrEmpty(bitLockerVolume.DriveLetter))
@@ -213,7 +213,7 @@ namespace ObdaRel
                         blSuspended = true;
                         bitLockerOsVolumes.Add(bitLockerVolume);
                     }
-                    else if (bitLckrKeyProtectorStatus == (uint)BitlockerReturnValues.Locked)
+                    else if (bitLckrKeyProtectorStatus == (uint)BitLockerProtectionStatus.FVE_E_LOCKED_VOLUME)
                     {
                         string logMessage = string.Empty;
                         if (!string.IsNullOrEmpty(bitLockerVolume.DriveLetter))
@@ -249,7 +249,7 @@ namespace ObdaRel
                 {
                     //Resumed the bitlocker protection
                     uint bitLckrKeyProtectorStatus = bitLockerVolume.EnableKeyProtectors();
-                    if (bitLckrKeyProtectorStatus == (uint)BitlockerReturnValues.Success)
+                    if (bitLckrKeyProtectorStatus == (uint)BitLockerProtectionStatus.S_OK)
                     {
                         string logMessage = string.Empty;
                         if (!string.IsNullOrEmpty(bitLockerVolume.DriveLetter))
@@ -262,7 +262,7 @@ namespace ObdaRel
                         }
                         FileLogger.WriteToFile(logMessage);
                     }
-                    else if (bitLckrKeyProtectorStatus == (uint)BitlockerReturnValues.EncryptionKeyAvailableOnlyOnTpm) //KeyProtectorNotPresent
+                    else if (bitLckrKeyProtectorStatus == (uint)BitLockerProtectionStatus.FVE_E_SECURE_KEY_REQUIRED) //KeyProtectorNotPresent
                     {
                         string logMessage = string.Empty;
                         if (!string.IsNullOrEmpty(bitLockerVolume.DriveLetter))
@@ -275,7 +275,7 @@ namespace ObdaRel
                         }
                         FileLogger.WriteToFile(logMessage);
                     }
-                    else if (bitLckrKeyProtectorStatus == (uint)BitlockerReturnValues.DecryptionInProgress)
+                    else if (bitLckrKeyProtectorStatus == (uint)BitLockerProtectionStatus.FVE_E_NOT_ACTIVATED)
                     {
                         string logMessage = string.Empty;
                         if (!string.IsNullOrEmpty(bitLockerVolume.DriveLetter))
@@ -571,7 +571,7 @@ namespace ObdaRel
         #region BIOS
         public static bool IsBypassBiosAdminPwdEnabled()
         {
-            return (BypassPassword.RebootBypass == BypassPassword.Disabled);
+            return IsBypassPasswordEnabled();
         }
 
         /// <summary>

@@ -5,6 +5,145 @@ using System.Xml.Serialization;
 [Serializable]
 [GeneratedCode("xsd", "4.8.3928.0")]
 [XmlType(Namespace = "http://schemas.torritix.com/openmanage/cm/2/0/mupdefinition.xsd")]
+[XmlRoot(Namespace = "http://schemas.torritix.com/openmanage/cm/2/0/mupdefinition.xsd", IsNullable = false)]
+public partial class MUPDefinition
+{
+    public T_PackageInformation packageinformation { get; set; }
+}
+
+[Serializable]
+[GeneratedCode("xsd", "4.8.3928.0")]
+[XmlType(Namespace = "http://schemas.torritix.com/openmanage/cm/2/0/mupdefinition.xsd")]
+public partial class T_PackageInformation
+{
+    public Enum_Subsystem subsystem { get; set; }
+
+    public int delay { get; set; }
+
+    public bool infdirinstall { get; set; }
+
+    [XmlIgnore]
+    public bool infdirinstallSpecified { get; set; }
+
+    [XmlElement("content")]
+    public T_Content[] content { get; set; }
+
+    public T_VendorInstaller PreInstall { get; set; }
+
+    public T_VendorInstaller PostInstall { get; set; }
+}
+
+[Serializable]
+[GeneratedCode("xsd", "4.8.3928.0")]
+[XmlType(Namespace = "http://schemas.torritix.com/openmanage/cm/2/0/mupdefinition.xsd")]
+public partial class T_Content
+{
+    [XmlElement("devicegroup")]
+    public T_DeviceGroup[] devicegroup { get; set; }
+
+    [XmlAttribute]
+    public string baseOSBuildNumber { get; set; }
+
+    [XmlAttribute]
+    public bool dchSupport { get; set; }
+}
+
+[Serializable]
+[GeneratedCode("xsd", "4.8.3928.0")]
+[XmlType(Namespace = "http://schemas.torritix.com/openmanage/cm/2/0/mupdefinition.xsd")]
+public partial class T_DeviceGroup
+{
+    [XmlElement("inf")]
+    public T_INF[] inf { get; set; }
+
+    public T_Appx appx { get; set; }
+
+    [XmlAttribute]
+    public ulong buildNumber { get; set; }
+}
+
+[Serializable]
+[GeneratedCode("xsd", "4.8.3928.0")]
+[XmlType(Namespace = "http://schemas.torritix.com/openmanage/cm/2/0/mupdefinition.xsd")]
+public partial class T_INF
+{
+    [XmlElement("ACPIID", typeof(string))]
+    [XmlElement("PNPID", typeof(string))]
+    [XmlChoiceIdentifier("ItemElementName")]
+    public string Item { get; set; }
+
+    [XmlIgnore]
+    public ItemChoiceType ItemElementName { get; set; }
+
+    [XmlAttribute]
+    public Enum_INFTypes type { get; set; }
+
+    [XmlAttribute]
+    public string path { get; set; }
+}
+
+[Serializable]
+[GeneratedCode("xsd", "4.8.3928.0")]
+[XmlType(Namespace = "http://schemas.torritix.com/openmanage/cm/2/0/mupdefinition.xsd")]
+public partial class T_Appx
+{
+    [XmlElement("file")]
+    public T_File[] file { get; set; }
+
+    [XmlAttribute]
+    public string Id { get; set; }
+}
+
+[Serializable]
+[GeneratedCode("xsd", "4.8.3928.0")]
+[XmlType(Namespace = "http://schemas.torritix.com/openmanage/cm/2/0/mupdefinition.xsd")]
+public partial class T_File
+{
+    [XmlAttribute]
+    public Enum_FileType type { get; set; }
+
+    [XmlText]
+    public string Value { get; set; }
+}
+
+[Serializable]
+[GeneratedCode("xsd", "4.8.3928.0")]
+[XmlType(Namespace = "http://schemas.torritix.com/openmanage/cm/2/0/mupdefinition.xsd")]
+public partial class T_VendorInstaller
+{
+    public string executablename { get; set; }
+
+    [XmlElement("requiredparameters")]
+    public T_CommandLineParameter[] requiredparameters { get; set; }
+
+    [XmlElement("returncodes")]
+    public T_VendorReturnCodeMapping[] returncodes { get; set; }
+}
+
+[Serializable]
+[GeneratedCode("xsd", "4.8.3928.0")]
+[XmlType(Namespace = "http://schemas.torritix.com/openmanage/cm/2/0/mupdefinition.xsd")]
+public partial class T_CommandLineParameter
+{
+    [XmlText]
+    public string Value { get; set; }
+}
+
+[Serializable]
+[GeneratedCode("xsd", "4.8.3928.0")]
+[XmlType(Namespace = "http://schemas.torritix.com/openmanage/cm/2/0/mupdefinition.xsd")]
+public partial class T_VendorReturnCodeMapping
+{
+    [XmlElement("vendorreturncode")]
+    public int[] vendorreturncode { get; set; }
+
+    [XmlAttribute]
+    public Enum_ReturnCodeNames name { get; set; }
+}
+
+[Serializable]
+[GeneratedCode("xsd", "4.8.3928.0")]
+[XmlType(Namespace = "http://schemas.torritix.com/openmanage/cm/2/0/mupdefinition.xsd")]
 public enum Enum_Behaviors
 {
     unattended,
@@ -252,6 +391,18 @@ namespace ObdaRel
         On = 0x00000001,
         Unknown = 0x00000002,
         Unavailable = 0x00000003
+    }
+
+    public enum BitLockerVolumeProtection : uint
+    {
+        BitLockerOff = 0x00000000,
+        BitLockerOn = 0x00000001,
+        BitLockerSuspended = 0x00000002
+    }
+
+    public enum BitLockerRebootCount : uint
+    {
+        RebootOneTime = 0x00000001
     }
 
     public enum BypassBiosAdminPwd
