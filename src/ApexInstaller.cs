@@ -155,10 +155,10 @@ namespace ObdaRel
                 {
                     FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] PowerShell Command to Install/Provision Appx-Package: Add-AppxProvisionedPackage -Online -PackagePath " + appxPath + " -DependencyPackagePath " + dependencyPackagePath + " -LicensePath " + licensePath);
                     // dependencyPackagePath is a single string that may hold comma-separated
-                    // paths. It is bound as one argument through $args.
+                    // paths. It is split, so that each path binds as one element through $args.
                     PowerShellInstance.AddScript(@"Add-AppxProvisionedPackage -Online -PackagePath $args[0] -DependencyPackagePath $args[1] -LicensePath $args[2]");
                     PowerShellInstance.AddArgument(appxPath);
-                    PowerShellInstance.AddArgument(dependencyPackagePath);
+                    PowerShellInstance.AddArgument(dependencyPackagePath.Split(','));
                     PowerShellInstance.AddArgument(licensePath);
                     PowerShellInstance.Invoke();
                     if (PowerShellInstance.InvocationStateInfo.State == PSInvocationState.Completed)
@@ -200,7 +200,7 @@ namespace ObdaRel
                     FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] PowerShell Command to Install/Provision Appx-Package: Add-AppxProvisionedPackage -Online -PackagePath " + appxPath + " -DependencyPackagePath " + dependencyPackagePath);
                     PowerShellInstance.AddScript(@"Add-AppxProvisionedPackage -Online -PackagePath $args[0] -DependencyPackagePath $args[1]");
                     PowerShellInstance.AddArgument(appxPath);
-                    PowerShellInstance.AddArgument(dependencyPackagePath);
+                    PowerShellInstance.AddArgument(dependencyPackagePath.Split(','));
                     PowerShellInstance.Invoke();
                     if (PowerShellInstance.InvocationStateInfo.State == PSInvocationState.Completed)
                     {
@@ -326,7 +326,7 @@ namespace ObdaRel
                 AppName = appxFilesDict["AppxName"];
             }
             // AppxName is always added, even when it is empty. That gives a bare "-AppName " with
-            // no value, and the parser then drops it.
+            // no value, and the parser then reads it as empty.
             AppxPackageFiles.Add("AppxName", AppName);
 
             if (appxFilesDict.ContainsKey("appx"))
@@ -498,23 +498,25 @@ namespace ObdaRel
 
         #endregion
         /// <summary>
-        /// Splits on spaces and pairs each "-key" with the token that follows it. Because of this,
-        /// a path that contains a space is cut at the space, and a value that starts with "-"
-        /// causes its key to be dropped. For example, "-AppName Foo -MainAppx C:\a b.appx" gives
-        /// MainAppx "C:\a".
+        /// Splits on spaces and pairs each "-key" with the tokens that follow it up to the next
+        /// "-key", joined again with their spaces, so that "-AppName Foo -MainAppx C:\a b.appx"
+        /// gives MainAppx "C:\a b.appx". A value that starts with "-" causes its key to be dropped.
         /// </summary>
         private Dictionary<string, string> ParseCmdLineArgs(string cmdLine)
         {
             
             Dictionary<string, string> result = new Dictionary<string, string>();
-            string[] splat = cmdLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] splat = cmdLine.Split(' ');
             for (int idx = 0; idx < splat.Length; idx++)
             {
                 if (splat[idx].StartsWith("-") && idx + 1 < splat.Length && !splat[idx + 1].StartsWith("-"))
                 {
+                    string key = splat[idx];
                     // A repeated key overwrites the earlier value, so the last occurrence wins.
-                    result[splat[idx]] = splat[idx + 1];
+                    result[key] = splat[idx + 1];
                     idx++;
+                    while (idx + 1 < splat.Length && !splat[idx + 1].StartsWith("-"))
+                        result[key] += " " + splat[++idx];
                 }
             }
             return result;

@@ -152,6 +152,10 @@ namespace ObdaRel
                     return false;
                 }
             }
+            else
+            {
+                return false;
+            }
 
             if (cmdArgs[3].Contains("/drivers"))
             {
@@ -162,6 +166,10 @@ namespace ObdaRel
                 {
                     return false;
                 }
+            }
+            else
+            {
+                return false;
             }
 
             // This argument is lowercased so that callers can compare it case-insensitively.

@@ -12,17 +12,19 @@ namespace ObdaRel
         public static UInt64 getOSBuildNumber()
         {
             UInt64 osBuildNumber = 0;
-            ManagementObjectSearcher mosOS = new ManagementObjectSearcher("SELECT BuildNumber FROM Win32_OperatingSystem");
-            ManagementObject queryObj = mosOS.Get().Cast<ManagementObject>().FirstOrDefault();
-
-            if (queryObj == null)
+            using (ManagementObjectSearcher mosOS = new ManagementObjectSearcher("SELECT BuildNumber FROM Win32_OperatingSystem"))
+            using (ManagementObjectCollection queryResults = mosOS.Get())
+            using (ManagementObject queryObj = queryResults.Cast<ManagementObject>().FirstOrDefault())
             {
-                FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] WMI query for Win32_OperatingSystem returned no results");
-                return osBuildNumber;
-            }
+                if (queryObj == null)
+                {
+                    FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] WMI query for Win32_OperatingSystem returned no results");
+                    return osBuildNumber;
+                }
 
-            // Convert.ToUInt64 throws if BuildNumber is null or not numeric.
-            osBuildNumber = Convert.ToUInt64(queryObj.Properties["BuildNumber"].Value.ToString());
+                // Convert.ToUInt64 throws if BuildNumber is null or not numeric.
+                osBuildNumber = Convert.ToUInt64(queryObj.Properties["BuildNumber"].Value.ToString());
+            }
             return osBuildNumber;
         }
 

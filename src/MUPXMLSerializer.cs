@@ -43,8 +43,8 @@ namespace ObdaRel
         }
 
         /// <summary>
-        /// CreateNew throws if the file already exists. That and every other error are swallowed,
-        /// so an existing file is left untouched and the caller gets no signal.
+        /// CreateNew throws if the file already exists, so an existing file is left untouched. That
+        /// and every other error are thrown on to the caller.
         /// </summary>
         public void MUPXmlSerializer(MUPDefinition mupData, String mupXmlPath)
         {
@@ -63,7 +63,7 @@ namespace ObdaRel
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
     }

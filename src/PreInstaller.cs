@@ -59,7 +59,9 @@ namespace ObdaRel
             {
                 ps.StartInfo = processInfo;
                 ps.Start();
-                // This blocks until the helper ends, with no timeout.
+                // The output is read to its end, so a helper that writes more than the pipe holds
+                // is not left blocked. This blocks until the helper ends, with no timeout.
+                ps.StandardOutput.ReadToEnd();
                 ps.WaitForExit();
                 intExitCode = ps.ExitCode;
             }

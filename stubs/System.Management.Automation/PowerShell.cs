@@ -1,10 +1,11 @@
 // Stand-in for Windows PowerShell's hosting API and its Appx provisioning cmdlets, which this
 // host does not have. Invoke runs the script's one command: its first word names the cmdlet and
-// $args[N] stands for the N-th AddArgument value. The provisioned packages are records in the
+// $args[N] stands for the N-th AddArgument value, bound as it is: a string is one path, even
+// with commas in it, and only an array gives several. The provisioned packages are records in the
 // folder named by the environment variable APPX_PROVISIONED_STORE: a file named by the
 // package's PackageName (Name_Version) that holds its DisplayName (Name).
 //   Get-AppProvisionedPackage -Online                  lists the records
-//   Add-AppxProvisionedPackage -Online -PackagePath p [-DependencyPackagePath d1,d2]
+//   Add-AppxProvisionedPackage -Online -PackagePath p [-DependencyPackagePath d]
 //       [-LicensePath l | -SkipLicense]                reads Name and Version from the
 //                                                      AppxManifest.xml inside the package (a zip)
 //   Remove-AppxProvisionedPackage -Online -PackageName n   deletes the record
@@ -66,7 +67,7 @@ namespace System.Management.Automation
             try
             {
                 string[] words = Commands.Script.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                Dictionary<string, string> parameters = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                Dictionary<string, object> parameters = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                 for (int i = 1; i < words.Length; i++)
                 {
                     if (!words[i].StartsWith("-"))
@@ -85,7 +86,7 @@ namespace System.Management.Automation
                         AddPackage(store, parameters);
                         break;
                     case "remove-appxprovisionedpackage":
-                        string path = Path.Combine(store, parameters["PackageName"]);
+                        string path = Path.Combine(store, (string)parameters["PackageName"]);
                         if (!File.Exists(path))
                             throw new FileNotFoundException("The package " + parameters["PackageName"] + " is not provisioned.");
                         File.Delete(path);
@@ -107,23 +108,23 @@ namespace System.Management.Automation
         {
         }
 
-        private string Argument(string word)
+        private object Argument(string word)
         {
             if (word.StartsWith("$args[") && word.EndsWith("]"))
-                return Convert.ToString(Commands.Arguments[int.Parse(word.Substring(6, word.Length - 7))]);
+                return Commands.Arguments[int.Parse(word.Substring(6, word.Length - 7))];
             return word;
         }
 
-        private static void AddPackage(string store, Dictionary<string, string> parameters)
+        private static void AddPackage(string store, Dictionary<string, object> parameters)
         {
-            List<string> files = new List<string> { parameters["PackagePath"] };
+            List<string> files = new List<string> { (string)parameters["PackagePath"] };
             if (parameters.ContainsKey("DependencyPackagePath"))
-                files.AddRange(parameters["DependencyPackagePath"].Split(','));
+                files.AddRange(parameters["DependencyPackagePath"] as string[] ?? new[] { (string)parameters["DependencyPackagePath"] });
             if (parameters.ContainsKey("LicensePath"))
-                files.Add(parameters["LicensePath"]);
+                files.Add((string)parameters["LicensePath"]);
             foreach (string file in files.Where(file => !File.Exists(file)))
                 throw new FileNotFoundException("The system cannot find the file specified: " + file);
-            using (ZipArchive package = ZipFile.OpenRead(parameters["PackagePath"]))
+            using (ZipArchive package = ZipFile.OpenRead((string)parameters["PackagePath"]))
             {
                 ZipArchiveEntry manifest = package.GetEntry("AppxManifest.xml");
                 if (manifest == null)

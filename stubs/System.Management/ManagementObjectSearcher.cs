@@ -95,9 +95,13 @@ namespace System.Management
         }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : IDisposable
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        public void Dispose()
+        {
+        }
 
         public object this[string propertyName]
         {

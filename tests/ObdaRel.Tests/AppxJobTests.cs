@@ -7,11 +7,13 @@ namespace ObdaRel.Tests
 {
     public class AppxJobTests
     {
-        private const string AppxGroup =
-            "<devicegroup buildNumber=\"19041\"><appx Id=\"Contoso.AudioControl\">"
-            + "<file type=\"appx\">app.appx</file><file type=\"license\">license.xml</file>"
-            + "<file type=\"dependency\">dep1.appx</file><file type=\"dependency\">dep2.appx</file>"
-            + "</appx></devicegroup>";
+        private static string AppxGroup(bool license)
+        {
+            return "<devicegroup buildNumber=\"19041\"><appx Id=\"Contoso.AudioControl\">"
+                + "<file type=\"appx\">app.appx</file>" + (license ? "<file type=\"license\">license.xml</file>" : "")
+                + "<file type=\"dependency\">dep1.appx</file><file type=\"dependency\">dep2.appx</file>"
+                + "</appx></devicegroup>";
+        }
 
         /// <summary>
         /// The Appx files lie where ObdaRel joins the package folder and their names with "\".
@@ -32,9 +34,9 @@ namespace ObdaRel.Tests
             }
         }
 
-        private static TestPackage AppxPackage()
+        private static TestPackage AppxPackage(bool license = true)
         {
-            TestPackage package = new TestPackage(TestPackage.Mup("Audio", AppxGroup));
+            TestPackage package = new TestPackage(TestPackage.Mup("Audio", AppxGroup(license)));
             foreach (string name in new[] { "license.xml", "dep1.appx", "dep2.appx" })
                 File.WriteAllText(AppxFile(package, name), name);
             WriteAppx(package, "1.0.0.0");
@@ -46,10 +48,12 @@ namespace ObdaRel.Tests
             return Directory.GetFiles(package.AppxStore).Select(Path.GetFileName).ToArray();
         }
 
-        [Fact]
-        public void AppxOnlyProvisionsThePackageAndANewerVersionReplacesIt()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AppxOnlyProvisionsThePackageWithItsDependenciesAndANewerVersionReplacesIt(bool license)
         {
-            using (TestPackage package = AppxPackage())
+            using (TestPackage package = AppxPackage(license))
             {
                 Assert.Equal(0, package.Install("/appxonly"));
                 Assert.Equal(new[] { "Contoso.AudioControl_1.0.0.0" }, Provisioned(package));

@@ -40,11 +40,12 @@ namespace ObdaRel.Tests
         }
 
         [Fact]
-        public void DchLegacyMovesWhatTheDriversFolderHoldsUnderLegacy()
+        public void DchLegacyMovesWhatTheDriversFolderHoldsUnderLegacyAndPassesOverAMissingOne()
         {
             using (TestPackage package = new TestPackage(TestPackage.Mup("Audio", Groups)))
             {
                 string drivers = Path.Combine(package.Root, "drivers");
+                Assert.Equal(0, Extract(package, drivers, "dch_legacy"));
                 Directory.CreateDirectory(drivers);
                 File.WriteAllText(Path.Combine(drivers, "old.inf"), "old");
 

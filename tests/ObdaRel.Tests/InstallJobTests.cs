@@ -69,6 +69,16 @@ namespace ObdaRel.Tests
         }
 
         [Fact]
+        public void HelpersWritingMoreThanAPipeHoldsDoNotHangTheInstall()
+        {
+            using (TestPackage package = DriverPackage().WithScript("pre.sh", 0, 200000).WithScript("post.sh", 0, 200000))
+            {
+                Assert.Equal(0, package.Install());
+                Assert.Contains("Postinstaller install status: SUCCESS", package.Log);
+            }
+        }
+
+        [Fact]
         public void InfAskingForRebootEndsWithExitTwo()
         {
             using (TestPackage package = DriverPackage().With("19041/ext/audioext.inf", "[Version]\n[DefaultInstall]\nReboot\n"))

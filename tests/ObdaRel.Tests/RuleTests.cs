@@ -22,6 +22,20 @@ namespace ObdaRel.Tests
         }
 
         [Fact]
+        public void WritingADefinitionOverAnExistingFileThrows()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                Assert.Throws<IOException>(() => new MUPXMLSerializer().MUPXmlSerializer(new MUPDefinition(), path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void ClosestDeviceGroupIsTheHighestBuildNotAboveTheOs()
         {
             ContentNodeProcessor processor = new ContentNodeProcessor();

@@ -2,12 +2,14 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace ObdaRel.Tests
 {
     /// <summary>
-    /// A driver package unpacked in a temporary folder, and the machine that the stand-ins
-    /// describe: runs the built ObdaRel.exe under mono inside it.
+    /// A driver package unpacked in a temporary folder whose name holds a space, as program
+    /// folders do, and the machine that the stand-ins describe: runs the built ObdaRel.exe under
+    /// mono inside it.
     /// </summary>
     sealed class TestPackage : IDisposable
     {
@@ -24,7 +26,7 @@ namespace ObdaRel.Tests
             File.WriteAllText(Path.Combine(Root, "wmi.xml"), "<wmi>" + wmiInstances + "</wmi>");
         }
 
-        public string Folder => Path.Combine(Root, "pkg");
+        public string Folder => Path.Combine(Root, "package folder");
         public string AppxStore => Path.Combine(Root, "appxstore");
         public string DriverStore => Path.Combine(Root, "driverstore.txt");
         public string LogFolder => Path.Combine(Root, "logs");
@@ -61,10 +63,11 @@ namespace ObdaRel.Tests
             return this;
         }
 
-        public TestPackage WithScript(string name, int exitCode)
+        /// <summary>A shell script that writes the given number of bytes to its output.</summary>
+        public TestPackage WithScript(string name, int exitCode, int outputBytes = 0)
         {
-            With(name, "#!/bin/sh\nexit " + exitCode + "\n");
-            Process.Start("chmod", "+x " + Path.Combine(Folder, name)).WaitForExit();
+            With(name, "#!/bin/sh\nhead -c " + outputBytes + " /dev/zero\nexit " + exitCode + "\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(Folder, name) + "\"").WaitForExit();
             return this;
         }
 
@@ -82,9 +85,13 @@ namespace ObdaRel.Tests
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
             using (Process process = Process.Start(start))
             {
-                Output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return process.ExitCode;
+                // A run that hangs is ended after a minute and fails as exit code -1.
+                Task<string> output = process.StandardOutput.ReadToEndAsync();
+                bool exited = process.WaitForExit(60000);
+                if (!exited)
+                    process.Kill();
+                Output = output.Result;
+                return exited ? process.ExitCode : -1;
             }
         }
 
