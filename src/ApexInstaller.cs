@@ -26,7 +26,6 @@ namespace ObdaRel
         /// <param name="filePath"></param>
         private bool IsFilePresent(string filePath)
         {
-            string rebootMsg = string.Empty;
             if (!System.IO.File.Exists(filePath))
             {
                 FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] {filePath} NOT FOUND.");
@@ -57,7 +56,6 @@ namespace ObdaRel
         /// </summary>
         public int UnInstallPackage(string appxName)
         {
-            string rebootMsg = string.Empty;
             try
             {
                 FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] Checking if Appx-Package is already present, if present then need to de-provision it first.");
@@ -145,7 +143,6 @@ namespace ObdaRel
         /// </summary>
         public int InstallAppx(string appxPath, string appxName, string licensePath, string dependencyPackagePath)
         {
-            string rebootMsg = string.Empty;
             try
             {
                 FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] Installing Appx-Package with Dependency and License.");
@@ -190,7 +187,6 @@ namespace ObdaRel
 
         public int InstallAppxWithDependencyAppx(string appxPath, string appxName, string dependencyPackagePath)
         {
-            string rebootMsg = string.Empty;
             try
             {
                 FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] Installing Appx-Package with Dependency.");
@@ -231,7 +227,6 @@ namespace ObdaRel
 
         public int InstallAppxWithLicense(string appxPath, string appxName, string licensePath)
         {
-            string rebootMsg = string.Empty;
             try
             {
                 FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] Installing Appx-Package with License.");
@@ -272,7 +267,6 @@ namespace ObdaRel
 
         public int InstallAppxDefault(string appxPath, string appxName)
         {
-            string rebootMsg = string.Empty;
             try
             {
                 FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] Installing Appx-Package with Default (SkipLicense).");
@@ -370,8 +364,7 @@ namespace ObdaRel
             {
                 arguments += " -DependencyAppx ";
                 string dependencyAppx = AppxPackageFiles["DependencyAppxPackage"];
-                char[] delimiter = { ',' };
-                string[] dependencyAppxList = dependencyAppx.Split(delimiter);
+                string[] dependencyAppxList = dependencyAppx.Split(',');
                 foreach (string element in dependencyAppxList)
                 {
                     // Each entry gets its own trailing comma. The TrimEnd after the loop removes
@@ -380,7 +373,7 @@ namespace ObdaRel
                     arguments += DependencyAppx;
                 }
             }
-            { char[] param = { ',' }; arguments = arguments.TrimEnd(param); }// Trim last comma
+            arguments = arguments.TrimEnd(','); // Trim last comma
             return arguments;
         }
 
@@ -411,7 +404,6 @@ namespace ObdaRel
         public int Install(string installName, string cmdLineParas, out bool rebootFlag)
         {
             rebootFlag = false;
-            string rebootMsg = string.Empty;
             Dictionary<string, string> parameters = ParseCmdLineArgs(cmdLineParas);
 
             // A missing key comes out as an empty string, and ValidParameter rejects that below.
@@ -435,8 +427,7 @@ namespace ObdaRel
                 }
                 if (!string.IsNullOrEmpty(dependencyAppxs))
                 {
-                    char[] delimiter = { ',' };
-                    string[] dependencyAppxList = dependencyAppxs.Split(delimiter);
+                    string[] dependencyAppxList = dependencyAppxs.Split(',');
                     foreach (string dependencyAppx in dependencyAppxList)
                     {
                         if (!IsFilePresent(dependencyAppx))

@@ -11,7 +11,6 @@ namespace ObdaRel
         /// </summary>
         public bool ParseValidateCLParas(string[] cmdArgs, ref string logPath, ref Int64 selectedBuildNumber, ref bool appxOnly, MUPDefinition mupDef = null)
         {
-            string errorMessage = string.Empty;
             if (cmdArgs == null || cmdArgs.Length < 3)
             {
                 Console.WriteLine("Invalid command line parameters. Expected at least 3 arguments.");
@@ -24,8 +23,7 @@ namespace ObdaRel
                 return false;
             }
             String LOG_SWITCH = "/log=";
-            String strtemp = cmdArgs[1];
-            logPath = getPath(strtemp, LOG_SWITCH);
+            logPath = getPath(cmdArgs[1], LOG_SWITCH);
             if (string.IsNullOrEmpty(logPath))
             {
                 Console.WriteLine("Invalid command line parameter. Log file path cannot be empty.");
@@ -123,7 +121,6 @@ namespace ObdaRel
         public bool ParseValidateExtractDriversCLParas(string[] cmdArgs, ref string logPath, ref string payloadPath
                                                      , ref string driversPath, ref string extractionType)
         {
-            string errorMessage = string.Empty;
             if (cmdArgs == null || cmdArgs.Length < 5)
             {
                 Console.WriteLine("Invalid command line parameters. Expected at least 5 arguments for extract drivers.");
@@ -135,8 +132,7 @@ namespace ObdaRel
                 return false;
             }
             String LOG_SWITCH = "/log=";
-            String strtemp = cmdArgs[1];
-            logPath = getPath(strtemp, LOG_SWITCH);
+            logPath = getPath(cmdArgs[1], LOG_SWITCH);
             if (string.IsNullOrEmpty(logPath))
             {
                 return false;
@@ -145,8 +141,7 @@ namespace ObdaRel
             if (cmdArgs[2].Contains("/payload"))
             {
                 String PAYLOAD_SWITCH = "/payload=";
-                string payloadTemp = cmdArgs[2];
-                payloadPath = getPath(payloadTemp, PAYLOAD_SWITCH);
+                payloadPath = getPath(cmdArgs[2], PAYLOAD_SWITCH);
                 if (string.IsNullOrEmpty(payloadPath))
                 {
                     return false;
@@ -160,8 +155,7 @@ namespace ObdaRel
             if (cmdArgs[3].Contains("/drivers"))
             {
                 String DRIVERS_SWITCH = "/drivers=";
-                string driversTemp = cmdArgs[3];
-                driversPath = getPath(driversTemp, DRIVERS_SWITCH);
+                driversPath = getPath(cmdArgs[3], DRIVERS_SWITCH);
                 if (string.IsNullOrEmpty(driversPath))
                 {
                     return false;

@@ -57,7 +57,6 @@ namespace ObdaRel
             try
             {
 
-                string retStatus = string.Empty;
                 FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] Pre-Installing inf files present inside: " + infFileDir);
                 // The whole folder is passed, not a single .inf file.
                 installationReturnCode = DCHUDirectDriverInstaller.InstallDCHUDriver(IntPtr.Zero, infFileDir, flags, ref reboot);
@@ -81,16 +80,13 @@ namespace ObdaRel
         public int Install(string installName, string infFile, out bool rebootFlag)
         {
             rebootFlag = false;
-            string retStatus = string.Empty;
             bool reboot = false;
             int installationReturnCode = 1;
             try
             {
                 // A missing file returns 1, the same code as ERROR_IN_INF_INSTALLATION in
                 // getInstallerReturnCodes.
-                bool installStatus = CommonUtilities.isFilePresent(infFile);
-                retStatus = string.Empty;
-                if (!installStatus)
+                if (!CommonUtilities.isFilePresent(infFile))
                 {
                     FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] Error: inf file is not present in the location. Exiting.. " + infFile);
                     return 1;
@@ -208,15 +204,12 @@ namespace ObdaRel
          */
         public int Uninstall(string installName, string infFile)
         {
-            string retStatus = string.Empty;
             bool reboot = false;
 
             try
             {
 
-                bool installStatus = CommonUtilities.isFilePresent(infFile);
-                retStatus = string.Empty;
-                if (!installStatus)
+                if (!CommonUtilities.isFilePresent(infFile))
                 {
                     FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] Error: inf file is not present in the location. Exiting.. " + infFile);
                     return 1;

@@ -332,7 +332,7 @@ namespace ObdaRel
             }
             catch (Exception ex)
             {
-                FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Error while SuspendBitLockerIsEnabled " + ex.Message.ToString());
+                FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Error while SuspendBitLockerIsEnabled " + ex.Message);
             }
             return false;
         }

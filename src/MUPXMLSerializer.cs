@@ -48,22 +48,15 @@ namespace ObdaRel
         /// </summary>
         public void MUPXmlSerializer(MUPDefinition mupData, String mupXmlPath)
         {
-            try
+            using (FileStream fs = new FileStream(mupXmlPath, FileMode.CreateNew))
             {
-                using (FileStream fs = new FileStream(mupXmlPath, FileMode.CreateNew))
+                using (StreamWriter tw = new StreamWriter(fs))
                 {
-                    using (StreamWriter tw = new StreamWriter(fs))
-                    {
-                        XmlSerializer x = new XmlSerializer(typeof(MUPDefinition));
-                        x.Serialize(tw, mupData);
-                        tw.Close();
-                    }
-                    fs.Close();
+                    XmlSerializer x = new XmlSerializer(typeof(MUPDefinition));
+                    x.Serialize(tw, mupData);
+                    tw.Close();
                 }
-            }
-            catch (Exception)
-            {
-                throw;
+                fs.Close();
             }
         }
     }
