@@ -13,8 +13,7 @@ namespace ObdaRel
     class ApexInstaller : IMUPInstaller
     {
         /// <summary>
-        /// Error is pinned to 1 so that casting it gives the same code that the catch blocks return
-        /// as a literal.
+        /// Error is pinned to 1, the failure code of getInstallerReturnCodes.
         /// </summary>
         private enum AppxInstallStatus { Success, Error = 1 }
 
@@ -181,7 +180,7 @@ namespace ObdaRel
             catch (Exception ex)
             {
                 FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] Error Installing Appx-Package: " + ex.Message);
-                return 1; // Error
+                return (int)AppxInstallStatus.Error; // Error
             }
         }
 
@@ -221,7 +220,7 @@ namespace ObdaRel
             catch (Exception ex)
             {
                 FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] Error Installing Appx-Package: " + ex.Message);
-                return 1; // Error
+                return (int)AppxInstallStatus.Error; // Error
             }
         }
 
@@ -261,7 +260,7 @@ namespace ObdaRel
             catch (Exception ex)
             {
                 FileLogger.WriteToFile($"[{DateTime.Now.ToString()}] Error Installing Appx-Package: " + ex.Message);
-                return 1; // Error
+                return (int)AppxInstallStatus.Error; // Error
             }
         }
 
