@@ -172,14 +172,14 @@ namespace ObdaRel
         }
 
         /// <summary>
-        /// Removes every occurrence of s2 anywhere in s1. For example, "/log=C:\L" gives "C:\L",
-        /// while a string without s2 gives an empty string.
+        /// Removes every occurrence of switchText anywhere in argument. For example, "/log=C:\L"
+        /// gives "C:\L", while an argument without switchText gives an empty string.
         /// </summary>
-        public static string getPath(string s1, string s2)
+        public static string getPath(string argument, string switchText)
         {
-            if (s1 == null || s2 == null) return string.Empty;
-            if (s1.Contains(s2) && s1.IndexOf(s2) >= 0)
-                return (s1.Replace(s2, ""));
+            if (argument == null || switchText == null) return string.Empty;
+            if (argument.Contains(switchText) && argument.IndexOf(switchText) >= 0)
+                return (argument.Replace(switchText, ""));
             else
                 return string.Empty;
         }

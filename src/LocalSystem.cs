@@ -439,7 +439,7 @@ namespace ObdaRel
         /// </summary>
         private static string GetSystemFirmwareGUIDUsingRegistry()
         {
-            List<string> StraightMatches = new List<string>();
+            List<string> firmwareMatches = new List<string>();
             string inventoriedGUID = string.Empty;
             try
             {
@@ -514,7 +514,7 @@ namespace ObdaRel
                                         // One device key can add the same GUID once per matching
                                         // instance subkey. Two instances under one device
                                         // therefore count as multiple entries and abort.
-                                        StraightMatches.Add(extractedGUID);
+                                        firmwareMatches.Add(extractedGUID);
                                     }
                                 }
                             }
@@ -529,7 +529,7 @@ namespace ObdaRel
                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Error reading UEFI Firmware Registry" + ex.Message);
             }
 
-            if (StraightMatches.Count > 1)
+            if (firmwareMatches.Count > 1)
             {
                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Warning: Multiple System Firmware entries found. This may indicate a misconfiguration.");
                 FileLogger.WriteToFile("[" + DateTime.Now.ToString() + "] Aborting firmware Installation");
@@ -537,7 +537,7 @@ namespace ObdaRel
             }
             // Uppercasing applies only on this path. The WMI path returns its match with the
             // original case.
-            return StraightMatches.FirstOrDefault()?.ToUpper() ?? inventoriedGUID;
+            return firmwareMatches.FirstOrDefault()?.ToUpper() ?? inventoriedGUID;
         }
 
         /// <summary>
